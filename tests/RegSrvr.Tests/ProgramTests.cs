@@ -1,10 +1,14 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace RegServer.Tests {
 	public class ProgramTests {
+		static readonly string DanSrv = Built("stubs/DanSrv", "DanSrv.exe");
+		static readonly string HDanSrv = Built("stubs/HDanSrv", "HDanSrv.exe");
+
 		static string Built(string project, string file) {
 			return Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../..", project, "bin/Debug/net48", file));
 		}
@@ -42,6 +46,43 @@ namespace RegServer.Tests {
 			string found = "No OPC server EXE found in the directory \"" + dir + "\"";
 			Assert.Equal(new[] { found, "Click ENTER to exit" }, Run(dir, "\n"));
 			Assert.Equal(new[] { found }, Run(dir, "", "Missing.exe"));
+		}
+
+		[Fact]
+		public void OneServerIsRegistered() {
+			string dir = Folder(DanSrv);
+			string server = Path.Combine(dir, "DanSrv.exe");
+			Assert.Equal(new[] { "Server \"" + server + "\"", "Unregister the Server first.", "Unregistered " + server, "Register the Server.", "Registered " + server }, Run(dir, ""));
+		}
+
+		[Fact]
+		public void ChoiceIsAskedAgainUntilInRange() {
+			string dir = Folder(DanSrv, HDanSrv);
+			string[] output = Run(dir, "two\n0\n2\n");
+			Assert.Equal("Servers in " + dir + ":", output[0]);
+			string first = output[1].Substring(3), second = output[2].Substring(3);
+			Assert.Equal(new[] { "1  " + first, "2  " + second }, output[1..3]);
+			Assert.Equal(new[] { "DanSrv.exe", "HDanSrv.exe" }, new[] { first, second }.OrderBy(name => name));
+			Assert.Equal(Enumerable.Repeat("Enter the number of the server to register.", 3), output[3..6]);
+			string server = Path.Combine(dir, second);
+			Assert.Equal(new[] { "Unregister the Server first.", "Unregistered " + server, "Register the Server.", "Registered " + server }, output[6..]);
+		}
+
+		[Fact]
+		public void ServerNamedOnCommandLineIgnoringCase() {
+			string dir = Folder(DanSrv, HDanSrv);
+			string[] output = Run(dir, "", "hdansrv.EXE");
+			Assert.Contains("Registered " + Path.Combine(dir, "HDanSrv.exe"), output);
+			Assert.DoesNotContain("Registered " + Path.Combine(dir, "DanSrv.exe"), output);
+		}
+
+		[Fact]
+		public void FailingServerIsReportedAndRegistrationGoesOn() {
+			string dir = Folder();
+			string server = Path.Combine(dir, "Fail.exe");
+			File.WriteAllText(server, "#!/bin/sh\nexit 26\n");
+			File.SetUnixFileMode(server, UnixFileMode.UserRead | UnixFileMode.UserExecute);
+			Assert.Equal(new[] { "Server \"" + server + "\"", "Unregister the Server first.", "Server execution for unregistration failed with error 0x1A", "Register the Server.", "Server execution for registration failed with error 0x1A" }, Run(dir, "", "Fail.exe"));
 		}
 	}
 }
