@@ -58,10 +58,12 @@ namespace RegServer {
 
 				int indChoice = 0;
 				// Input that does not parse leaves indChoice unchanged, so the prompt repeats
-				// until a number in range is entered; there is no way to cancel.
+				// until a number in range is entered; the end of input ends the tool.
 				while ((indChoice < 1) || (indChoice > servers.Count)) {
 					Console.WriteLine("Enter the number of the server to register.");
 					string sChoice = Console.ReadLine();
+					if (sChoice == null)
+						return;
 					try {
 						indChoice = int.Parse(sChoice);
 					} catch {

@@ -33,8 +33,9 @@ namespace RegServer.Tests {
 			using (Process proc = Process.Start(start)) {
 				proc.StandardInput.Write(input);
 				proc.StandardInput.Close();
+				if (!proc.WaitForExit(30000))
+					proc.Kill();
 				string output = proc.StandardOutput.ReadToEnd();
-				proc.WaitForExit();
 				return output.Split('\n', StringSplitOptions.RemoveEmptyEntries);
 			}
 		}
@@ -66,6 +67,7 @@ namespace RegServer.Tests {
 			Assert.Equal(Enumerable.Repeat("Enter the number of the server to register.", 3), output[3..6]);
 			string server = Path.Combine(dir, second);
 			Assert.Equal(new[] { "Unregister the Server first.", "Unregistered " + server, "Register the Server.", "Registered " + server }, output[6..]);
+			Assert.Equal(Enumerable.Repeat("Enter the number of the server to register.", 2), Run(dir, "0\n")[3..]);
 		}
 
 		[Fact]
